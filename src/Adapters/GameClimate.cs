@@ -72,6 +72,10 @@ internal sealed partial class GameClimate : IGameClimate
         /// </summary>
         private static readonly int Offset = ReadOffset();
 
+        // THE DICTIONARY'S POINTER, READ AT Offset FROM THE CONFIG MANAGER'S. ZERO WITHOUT EITHER.
+        public static unsafe nint Pointer(nint config)
+            => config == 0 || Offset == 0 ? 0 : *(nint*)(config + Offset);
+
         private static int ReadOffset()
         {
             try

@@ -17,6 +17,10 @@ internal static partial class GameSingleton
     public static T Existing<T>() where T : BaseSingleton<T>, new()
         => IsCreated<T>() ? BaseSingleton<T>.Instance : null;
 
+    // TRUE ONCE THE GAME CREATED THE SINGLETON: ITS SLOT, READ AS Pointer READS IT, IS NOT ZERO.
+    public static bool IsCreated<T>() where T : BaseSingleton<T>, new()
+        => Pointer<T>() != System.IntPtr.Zero;
+
     // READ THE UNDERLYING IL2CPP STATIC SLOT, WITHOUT CALLING THE GAME'S LAZY INSTANCE GETTER.
     public static unsafe nint Pointer<T>() where T : BaseSingleton<T>, new()
     {

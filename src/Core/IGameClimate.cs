@@ -11,5 +11,5 @@ public interface IGameClimate
 
     bool IsAcPoweredIn(int zone);
 
-    LoadedGame? CurrentGame();
+    LoadedGame CurrentGame();
 }

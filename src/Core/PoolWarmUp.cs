@@ -33,6 +33,6 @@ public static class PoolWarmUp
         public int DeviceHeatIn(int zone) => zone;
         public bool? TakesDeviceHeat(int zone) => zone != 3;
         public bool IsAcPoweredIn(int zone) => zone == 2;
-        public LoadedGame? CurrentGame() => null;
+        public LoadedGame CurrentGame() => default;
     }
 }
