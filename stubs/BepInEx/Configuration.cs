@@ -119,11 +119,17 @@ public sealed class SettingChangedEventArgs(ConfigEntryBase changedSetting) : Ev
     public ConfigEntryBase ChangedSetting { get; } = changedSetting;
 }
 
-public sealed class ConfigDescription(string description, AcceptableValueBase? acceptableValues = null, params object[] tags)
+public sealed class ConfigDescription
 {
-    public string Description { get; } = description;
+    public ConfigDescription(string description, AcceptableValueBase? acceptableValues = null, params object[] tags)
+    {
+        Description = description;
+        AcceptableValues = acceptableValues;
+    }
 
-    public AcceptableValueBase? AcceptableValues { get; } = acceptableValues;
+    public string Description { get; }
+
+    public AcceptableValueBase? AcceptableValues { get; }
 }
 
 public abstract class AcceptableValueBase

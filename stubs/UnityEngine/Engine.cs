@@ -17,7 +17,7 @@ public static class Time
 // The engine's player loop: the loader adds components, the host runs frames.
 public static class PlayerLoop
 {
-    private static readonly List<(MonoBehaviour Component, MethodInfo? Update)> Components = [];
+    private static readonly List<(MonoBehaviour Component, MethodInfo Update)> Components = [];
 
     public static void Add(MonoBehaviour component)
     {
