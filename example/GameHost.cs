@@ -84,19 +84,7 @@ public static class GameHost
             config._Config_Weather_Dict[weather] = new Config_Weather { _ColdValue_k__BackingField = weather == ColdWave ? 4 : 0 };
         }
 
-        // Days 10 to 12 bring a cold wave, days 1 and 50 have fixed weather.
-        for (var day = 1; day <= 100; day++)
-        {
-            for (var hour = 0; hour < 24; hour++)
-            {
-                var weather = day is >= 10 and <= 12 ? ColdWave : hour < 12 ? 1 : 2;
-                config._Config_DailyWeather_Dict[day * 100 + hour] = new Config_DailyWeather
-                {
-                    _Day_k__BackingField = day, _Hour_k__BackingField = hour, _WeatherID_k__BackingField = weather,
-                };
-            }
-        }
-
+        LoadDailyWeather();
         DifficultyTools.WeatherAnchorDays = [1, 50];
         StrayZombieSettings.Values["StrayZombieLeaderChanceCurve"] = "1:0,15:0.3";
         GameSaveManager.Instance.gameSave = new GameSave { RebirthChancesUsed = 2, PlayerSelectId = 3 };
@@ -120,6 +108,26 @@ public static class GameHost
         return new Campaign(new FoodPollutionManager(), appetite, new PhoneSMSManager(), new WeatherManager { ColdValue = 4 }, buffs,
             new StrayZombieManager(), new NeighborRescueManager { IsPastDeadline = true }, new GirlCompanionManager { IsPastDeadline = true },
             new StrangerSupportManager());
+    }
+
+    // The story's weather, loaded as new rows: days 10 to 12 bring a cold wave, and the host lists
+    // days 1 and 50 as fixed-weather days.
+    public static void LoadDailyWeather()
+    {
+        var rows = new Il2CppSystem.Collections.Generic.Dictionary<int, Config_DailyWeather>();
+        for (var day = 1; day <= 100; day++)
+        {
+            for (var hour = 0; hour < 24; hour++)
+            {
+                rows[day * 100 + hour] = new Config_DailyWeather
+                {
+                    _Day_k__BackingField = day, _Hour_k__BackingField = hour,
+                    _WeatherID_k__BackingField = day is >= 10 and <= 12 ? ColdWave : hour < 12 ? 1 : 2,
+                };
+            }
+        }
+
+        ConfigManager.Instance._Config_DailyWeather_Dict = rows;
     }
 
     public static DynamicEventArgs? CreateEvent(int eventId) =>
