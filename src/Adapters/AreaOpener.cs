@@ -1,14 +1,13 @@
 /*
- * ONCE A SECOND, WHILE A CAMPAIGN RUN IS LOADED AND LIVE, CHANGES THE RUN'S TAGS SO THE LOCKED
- * AREAS OPEN, CANCELS THE RUNNING TASK EVENTS THAT OpenAreas CALLS STALE, AND DEMOLISHES THE DOOR
- * FURNITURE OF THE ROOMS IT LISTS. EVERY STEP OF A TICK READS TAGS THROUGH _tagMemo. IT IS GIVEN
- * THE TAG MANAGER'S LOOKUP FOR THE TICK AND HANDED NULL AFTERWARDS, EVEN WHEN A STEP THROWS. THE
- * TAGS ARE CHANGED FIRST, SO EVENTS AND DOORS ARE JUDGED AFTER THE AREAS ARE OPENED.
+ * Once a second, while a campaign run is loaded and live, changes the run's tags so the locked
+ * areas open, cancels the running task events that OpenAreas calls stale, and demolishes the door
+ * furniture of the rooms it lists. Every step of a tick reads tags through _tagMemo. It is given
+ * the tag manager's lookup for the tick and handed null afterwards, even when a step throws. The
+ * tags are changed first, so events and doors are judged after the areas are opened.
  */
 using GameCore.HotUpdate;
 using GameCore.HotUpdate.Battle;
 using GameCore.HotUpdate.Battle.Logic;
-using GameRules.Adapters;
 using GameRules.Core;
 
 namespace GameRules.Adapters;
@@ -20,18 +19,18 @@ internal sealed class AreaOpener
     private readonly Action<string> _log;
     private readonly TagMemo _tagMemo = new TagMemo();
     /// <summary>
-    /// THE NEXT TIME A TICK DOES WORK. IT STARTS AT ZERO, SO THE FIRST TICK WITH A NON-NEGATIVE
-    /// TIME RUNS AT ONCE.
+    /// The next time a tick does work. It starts at zero, so the first tick with a non-negative
+    /// time runs at once.
     /// </summary>
     private float _nextCheckAt;
     /// <summary>
-    /// THE POINTER OF THE WORLD WHOSE DOORS ARE ALL GONE. A NEW WORLD HAS ANOTHER POINTER, SO ITS
-    /// DOORS ARE CHECKED AGAIN.
+    /// The pointer of the world whose doors are all gone. A new world has another pointer, so its
+    /// doors are checked again.
     /// </summary>
     private nint _doorsGoneIn;
     /// <summary>
-    /// EVENT IDS WHOSE REFUSED CANCEL HAS ALREADY BEEN LOGGED. A REFUSAL IS LOGGED ONCE, WHILE THE
-    /// CANCEL IS RETRIED ON EVERY TICK.
+    /// Event ids whose refused cancel has already been logged. A refusal is logged once, while the
+    /// cancel is retried on every tick.
     /// </summary>
     private readonly HashSet<int> _reportedRefusals = new HashSet<int>();
 
@@ -46,8 +45,8 @@ internal sealed class AreaOpener
         {
             return;
         }
-        // E.G. A CALL AT 10.3 DOES THE WORK, AND THE NEXT CALL TO DO IT IS THE FIRST AT OR AFTER
-        // 11.3. CALLS THAT RETURN EARLY BELOW STILL MOVE THIS MARK.
+        // E.g. a call at 10.3 does the work, and the next call to do it is the first at or after
+        // 11.3. Calls that return early below still move this mark.
         _nextCheckAt = now + CheckSeconds;
 
         if (ReadyRun() is not { } ready)
@@ -76,11 +75,11 @@ internal sealed class AreaOpener
         {
             return;
         }
-        // CALLED BEFORE THE TAGS CHANGE BELOW. AN EMPTY PLAN LEAVES BOTH THE TAGS AND _tagMemo
-        // UNTOUCHED.
+        // Called before the tags change below. An empty plan leaves both the tags and _tagMemo
+        // untouched.
         _tagMemo.Forget();
 
-        // REMOVALS GO BEFORE ADDITIONS, AND AN EMPTY LIST SKIPS ITS CALL.
+        // Removals go before additions, and an empty list skips its call.
         if (plan.Remove.Count > 0)
         {
             tags.RemoveTags(ToGameList(plan.Remove));
@@ -98,8 +97,8 @@ internal sealed class AreaOpener
         var stale = OpenAreas.StaleEvents(_tagMemo.HasTag);
         foreach (var eventId in stale)
         {
-            // ONLY RUNNING EVENTS ARE CANCELLED. A REFUSED CANCEL STAYS STALE AND IS TRIED AGAIN
-            // ON THE NEXT TICK.
+            // Only running events are cancelled. A refused cancel stays stale and is tried again
+            // on the next tick.
             if (!events.IsEventRunning(eventId))
             {
                 continue;
@@ -117,7 +116,7 @@ internal sealed class AreaOpener
 
     private void RemoveOpenedDoors(BattleLogicWorld world, int role, bool isBeforeDisaster)
     {
-        // ONCE EVERY WAREHOUSE DOOR HAS BEEN LISTED FOR THIS WORLD, LATER TICKS SKIP THE SEARCH.
+        // Once every warehouse door has been listed for this world, later ticks skip the search.
         if (world.Pointer == _doorsGoneIn)
         {
             return;
@@ -139,16 +138,16 @@ internal sealed class AreaOpener
             {
                 continue;
             }
-            // WALKING FROM THE LAST INDEX KEEPS THE INDICES STILL TO BE VISITED VALID IF
-            // DEMOLISHING TAKES A DOOR OUT OF THIS LIST.
+            // Walking from the last index keeps the indices still to be visited valid if
+            // demolishing takes a door out of this list.
             for (var d = doors.Count - 1; d >= 0; d--)
             {
-                GameCore.HotUpdate.Battle.Logic.AE_DisableFurniture.DemolishFurniture(doors[d]);
+                AE_DisableFurniture.DemolishFurniture(doors[d]);
                 _log("removed door " + roomIds[i] + ", its area is open");
             }
         }
-        // THE WORLD IS MARKED DONE ONLY WHEN THE LIST HELD AS MANY ROOMS AS WarehouseDoorCount. A
-        // SHORTER LIST IS SEARCHED AGAIN ON THE NEXT TICK.
+        // The world is marked done only when the list held as many rooms as WarehouseDoorCount. A
+        // shorter list is searched again on the next tick.
         if (roomIds.Count == OpenAreas.WarehouseDoorCount)
         {
             _doorsGoneIn = world.Pointer;
@@ -157,8 +156,8 @@ internal sealed class AreaOpener
 
     private static (BattleLogicWorld World, TagManager Tags, DynamicEventManager Events, int RoleId, bool IsBeforeDisaster)? ReadyRun()
     {
-        // THE SINGLETONS ARE READ WITHOUT CREATING THEM, AND ANY MISSING PIECE MAKES THE TICK DO
-        // NOTHING.
+        // The singletons are read without creating them, and any missing piece makes the tick do
+        // nothing.
         var battleMain = GameSingleton.Existing<BattleMain>();
         var world = GameSingleton.Existing<BattleLogicWorld>();
         var save = GameSingleton.Existing<GameSaveManager>()?.gameSave;
@@ -177,14 +176,14 @@ internal sealed class AreaOpener
         {
             return null;
         }
-        // THE ROLE IS THE SAVE'S SELECTED PLAYER ID. THE FLAG IS TRUE ONLY WHILE THE WORLD STATE
-        // IS BEFORE THE DISASTER.
+        // The role is the save's selected player id. The flag is true only while the world state
+        // is before the disaster.
         return (world, tags, events, save.PlayerSelectId,
             time.WorldStateType == WorldStateType.BeforeDisaster);
     }
 
     /// <summary>
-    /// COPIES THE TAGS INTO THE GAME'S OWN LIST TYPE, WHICH IS WHAT RemoveTags AND AddTags TAKE.
+    /// Copies the tags into the game's own list type, which is what RemoveTags and AddTags take.
     /// </summary>
     private static Il2CppSystem.Collections.Generic.List<string> ToGameList(IEnumerable<string> tags)
     {

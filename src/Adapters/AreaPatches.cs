@@ -1,8 +1,8 @@
 /*
- * HOOKS THE GAME'S CREATION OF DYNAMIC EVENT ARGUMENTS, SO AN EVENT THAT OPENS AN AREA IS NOT
- * CREATED ONCE OpenAreas, READING THE LIVE RUN'S TAGS, SAYS THAT AREA IS OPEN. Apply MUST RUN
- * FIRST TO SET THE LOG, AND UNTIL THEN MESSAGES GO NOWHERE. A FAILURE IN HOOKING OR IN CHECKING
- * LEAVES THE GAME'S OWN BEHAVIOUR IN PLACE.
+ * Hooks the game's creation of dynamic event arguments, so an event that opens an area is not
+ * created once OpenAreas, reading the live run's tags, says that area is open. Apply must run
+ * first to set the log, and until then messages go nowhere. A failure in hooking or in checking
+ * leaves the game's own behaviour in place.
  */
 using GameCore.HotUpdate.Battle.Logic;
 using GameRules.Core;
@@ -19,20 +19,20 @@ internal static class AreaPatches
     public static void Apply(Harmony harmony, Action<string> log)
     {
         _log = log;
-        Hook(harmony, typeof(DynamicEventManager), "CreateDynamicEventArgs",
+        Hook(harmony, typeof(DynamicEventManager), nameof(DynamicEventManager.CreateDynamicEventArgs),
             new[] { typeof(DynamicEventConfig), typeof(bool), typeof(bool), typeof(bool) },
             prefix: new HarmonyMethod(typeof(AreaPatches), nameof(SkipOpeningEvent)),
             postfix: null,
             what: "the events that open an area are skipped once it is open");
     }
 
-    private static void Hook(Harmony harmony, System.Type type, string target, System.Type[] parameters,
+    private static void Hook(Harmony harmony, Type type, string target, Type[] parameters,
         HarmonyMethod prefix, HarmonyMethod postfix, string what)
     {
         try
         {
-            // A MISSING METHOD IS TURNED INTO AN EXCEPTION, SO THE SAME CATCH LOGS IT AS LOGS A
-            // FAILED PATCH.
+            // A missing method is turned into an exception, so the same catch logs it as logs a
+            // failed patch.
             var method = AccessTools.Method(type, target, parameters)
                 ?? throw new MissingMethodException(type.Name + "." + target);
             harmony.Patch(method, prefix: prefix, postfix: postfix);
@@ -53,8 +53,8 @@ internal static class AreaPatches
                 return true;
             }
             var eventId = config._EventId_k__BackingField;
-            // EVENTS THAT OpenAreas DOES NOT MARK AS OPENING AN AREA GO AHEAD WITHOUT TOUCHING THE
-            // WORLD. WITH NO WORLD OR NO TAG MANAGER, THE EVENT ALSO GOES AHEAD.
+            // Events that OpenAreas does not mark as opening an area go ahead without touching the
+            // world. With no world or no tag manager, the event also goes ahead.
             if (OpenAreas.OpensArea(eventId) && RunTags() is { } tags
                 && OpenAreas.SkipsEvent(eventId, tags.HasTag))
             {
@@ -63,7 +63,7 @@ internal static class AreaPatches
                 {
                     _log("skipped event " + eventId + ", its area is already open (logged once per event)");
                 }
-                // FALSE SKIPS THE ORIGINAL METHOD, SO ITS CALLER GETS THE NULL SET ABOVE.
+                // False skips the original method, so its caller gets the null set above.
                 return false;
             }
             return true;
@@ -80,7 +80,7 @@ internal static class AreaPatches
 
     private static void LogOnce(string key, string message)
     {
-        // THE LOCK GUARDS ONLY THE SET. THE MESSAGE IS WRITTEN OUTSIDE IT, AT MOST ONCE PER KEY.
+        // The lock guards only the set. The message is written outside it, at most once per key.
         lock (LoggedOnce)
         {
             if (!LoggedOnce.Add(key))

@@ -1,16 +1,18 @@
 /*
- * COPIES THE OLD MOD'S HEAT SHARING SETTINGS INTO THIS MOD'S CONFIG. IT ALSO ANSWERS WHETHER THIS
- * CONFIG FILE ALREADY HAS A CLIMATE SECTION AND WHETHER THE OLD MOD'S DLL IS PRESENT. EVERY FILE
- * ERROR IS CAUGHT AND TURNED INTO A LOG LINE OR A FIXED ANSWER.
+ * Copies the old mod's heat sharing settings into this mod's config. It also answers whether this
+ * config file already has a Climate section and whether the old mod's DLL is present. Every file
+ * error is caught and turned into a log line or a fixed answer.
  */
+using System.IO;
 using System.Linq;
+using BepInEx;
 using BepInEx.Configuration;
 using GameRules.Core;
 
 namespace GameRules.Adapters;
 
-// MOVING TO THIS MOD FROM THE OLD WHOLE FLOOR CLIMATE MOD: ITS POOL SETTINGS ARE COPIED ONLY WHEN THIS
-// MOD'S POOL HAS NEVER BEEN WRITTEN, SO EDITS HERE ARE NOT TOUCHED, AND ONE LINE SAYS WHAT WAS DONE.
+// Moving to this mod from the old Whole Floor Climate mod: its pool settings are copied only when this
+// mod's pool has never been written, so edits here are not touched, and one line says what was done.
 internal static class ClimateMove
 {
     private const string OldConfigFile = "com.dev.survivallog.wholefloorclimate.cfg";
@@ -25,14 +27,14 @@ internal static class ClimateMove
         }
         try
         {
-            var path = System.IO.Path.Combine(BepInEx.Paths.ConfigPath, OldConfigFile);
-            if (!System.IO.File.Exists(path))
+            var path = Path.Combine(Paths.ConfigPath, OldConfigFile);
+            if (!File.Exists(path))
             {
                 return;
             }
-            var read = OldPoolConfig.Read(System.IO.File.ReadAllText(path));
-            // ONLY ENTRIES WHOSE KEY THE OLD FILE HAS ARE SET, AND THE OTHERS KEEP THEIR VALUES.
-            // THE LOG STILL LISTS EVERY PAIR THAT WAS READ.
+            var read = OldPoolConfig.Read(File.ReadAllText(path));
+            // Only entries whose key the old file has are set, and the others keep their values.
+            // The log still lists every pair that was read.
             foreach (var entry in poolEntries)
             {
                 if (read.TryGetValue(entry.Definition.Key, out var value))
@@ -55,14 +57,14 @@ internal static class ClimateMove
     {
         try
         {
-            // A PLAIN TEXT SEARCH: A MISSING FILE GIVES FALSE, AND "[Climate]" ANYWHERE IN THE
-            // FILE, EVEN INSIDE A COMMENT, GIVES TRUE.
-            return System.IO.File.Exists(config.ConfigFilePath)
-                && System.IO.File.ReadAllText(config.ConfigFilePath).Contains("[Climate]");
+            // A plain text search: a missing file gives false, and "[Climate]" anywhere in the
+            // file, even inside a comment, gives true.
+            return File.Exists(config.ConfigFilePath)
+                && File.ReadAllText(config.ConfigFilePath).Contains("[Climate]");
         }
         catch (Exception)
         {
-            // A READ ERROR GIVES THE SAME ANSWER AS A SECTION THAT EXISTS.
+            // A read error gives the same answer as a section that exists.
             return true;
         }
     }
@@ -71,10 +73,10 @@ internal static class ClimateMove
     {
         try
         {
-            // SEARCHES EVERY FOLDER UNDER THE PLUGIN PATH FOR THE FILE NAME, AND AN ERROR COUNTS
-            // AS NOT INSTALLED.
-            return System.IO.Directory.EnumerateFiles(BepInEx.Paths.PluginPath, OldPluginFile,
-                System.IO.SearchOption.AllDirectories).Any();
+            // Searches every folder under the plugin path for the file name, and an error counts
+            // as not installed.
+            return Directory.EnumerateFiles(Paths.PluginPath, OldPluginFile,
+                SearchOption.AllDirectories).Any();
         }
         catch (Exception)
         {

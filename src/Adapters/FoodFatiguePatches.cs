@@ -1,8 +1,8 @@
 /*
- * WHEN FOOD FATIGUE IS OFF, STOPS THE APPETITE COMPONENT FROM RECORDING MEALS. AFTER ITS EXPIRY
- * CLEANUP, IT EMPTIES WHAT THE COMPONENT STILL HOLDS AND RECOUNTS ITS BUFFS. Use SETS THE SHARED
- * FLAG ON EVERY CALL BUT PATCHES ONLY ONCE. BOTH PATCHES READ THE FLAG EACH TIME THEY RUN, SO
- * TURNING IT OFF LATER LETS THE GAME'S CODE RUN AGAIN WITHOUT UNPATCHING.
+ * When food fatigue is off, stops the appetite component from recording meals. After its expiry
+ * cleanup, it empties what the component still holds and recounts its buffs. Use sets the shared
+ * flag on every call but patches only once. Both patches read the flag each time they run, so
+ * turning it off later lets the game's code run again without unpatching.
  */
 using GameCore.HotUpdate;
 using GameCore.HotUpdate.Battle.Logic;
@@ -10,7 +10,7 @@ using HarmonyLib;
 
 namespace GameRules.Adapters;
 
-// FOOD FATIGUE OFF: THE MEAL COUNT IS SKIPPED AND THE APPETITE LOSS A CHARACTER ALREADY HAS IS CLEARED.
+// Food fatigue off: the meal count is skipped and the Appetite Loss a character already has is cleared.
 internal static class FoodFatiguePatches
 {
     private static bool _isFatigueOff;
@@ -22,27 +22,27 @@ internal static class FoodFatiguePatches
     {
         _log = log;
         _isFatigueOff = noFoodFatigue;
-        // E.G. A FIRST Use(false) INSTALLS NOTHING, A LATER Use(true) PATCHES, AND A Use(false)
-        // AFTER THAT ONLY CLEARS THE FLAG.
+        // E.g. a first Use(false) installs nothing, a later Use(true) patches, and a Use(false)
+        // after that only clears the flag.
         if (!noFoodFatigue || _isHooked)
         {
             return;
         }
-        // SET BEFORE PATCHING, SO A HOOK THAT FAILS IS NOT TRIED AGAIN ON A LATER CALL.
+        // Set before patching, so a hook that fails is not tried again on a later call.
         _isHooked = true;
 
-        // ONLY THE MEAL COUNT IS TAKEN AWAY, NOTHING ELSE IN THIS COMPONENT IS
+        // Only the meal count is taken away, nothing else in this component is
         Hook(harmony, nameof(PoorAppetiteComponent.AddHistory), new[] { typeof(int) }, nameof(SkipMealCount), null);
-        Hook(harmony, nameof(PoorAppetiteComponent.CleanExpiredRecords), System.Type.EmptyTypes,
+        Hook(harmony, nameof(PoorAppetiteComponent.CleanExpiredRecords), Type.EmptyTypes,
             null, nameof(ClearFatigue));
     }
 
-    private static void Hook(Harmony harmony, string target, System.Type[] parameters, string prefix = null, string postfix = null)
+    private static void Hook(Harmony harmony, string target, Type[] parameters, string prefix = null, string postfix = null)
     {
         try
         {
-            // THE PARAMETER TYPES PICK THE OVERLOAD. A FAILURE IS LOGGED HERE, SO THE OTHER HOOK
-            // IS STILL TRIED.
+            // The parameter types pick the overload. A failure is logged here, so the other hook
+            // is still tried.
             var method = AccessTools.Method(typeof(PoorAppetiteComponent), target, parameters)
                 ?? throw new MissingMethodException(nameof(PoorAppetiteComponent) + "." + target);
             harmony.Patch(method,
@@ -56,11 +56,11 @@ internal static class FoodFatiguePatches
         }
     }
 
-    // RETURNING FALSE STOPS THE ORIGINAL, SO NOTHING IS ADDED TO THE HISTORY AND NOTHING IS COUNTED
+    // Returning false stops the original, so nothing is added to the history and nothing is counted
     private static bool SkipMealCount() => !_isFatigueOff;
 
-    // EMPTIES THE LIST THE ORIGINAL LEFT BEHIND (ITS OWN CLEANUP RUNS RIGHT BEFORE THIS), CLEARS THE
-    // HISTORY TOO AND RECOUNTS THE BUFFS.
+    // Empties the list the original left behind (its own cleanup runs right before this), clears the
+    // history too and recounts the buffs.
     private static void ClearFatigue(PoorAppetiteComponent __instance)
     {
         try
@@ -70,15 +70,15 @@ internal static class FoodFatiguePatches
                 return;
             }
             var list = __instance._PoorAppetiteList_k__BackingField;
-            // AN EMPTY OR MISSING LIST RETURNS HERE, SO THE BUFF RECOUNT AND THE LOG LINE HAPPEN
-            // ONLY WHEN SOMETHING WAS CLEARED.
+            // An empty or missing list returns here, so the buff recount and the log line happen
+            // only when something was cleared.
             if (list is null || list.Count == 0)
             {
                 return;
             }
             list.Clear();
             __instance._History_k__BackingField?.Clear();
-            // RUNS AFTER BOTH CLEARS, SO THE RECOUNT SEES EMPTY RECORDS.
+            // Runs after both clears, so the recount sees empty records.
             __instance.CheckAndUpdateBuff();
             LogOnce("cleared", "cleared the Appetite Loss the character already had (logged once)");
         }
@@ -90,7 +90,7 @@ internal static class FoodFatiguePatches
 
     private static void LogOnce(string key, string message)
     {
-        // THE LOCK GUARDS ONLY THE SET. THE MESSAGE IS WRITTEN OUTSIDE IT, AT MOST ONCE PER KEY.
+        // The lock guards only the set. The message is written outside it, at most once per key.
         lock (LoggedOnce)
         {
             if (!LoggedOnce.Add(key))

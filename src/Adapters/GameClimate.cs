@@ -1,8 +1,8 @@
 /*
- * READS ZONE HEAT AND POWER THROUGH THE GAME'S OWN HELPERS, A ZONE'S DEVICE HEAT FLAG FROM THE
- * LOADED CONFIG, AND THE POINTERS OF THE CURRENT WORLD AND ZONE TABLE. WHILE A HELPER RUNS, A
- * PER-THREAD FLAG IS RAISED AND THEN PUT BACK TO ITS EARLIER VALUE. A READ NESTED INSIDE ANOTHER
- * THEREFORE LEAVES THE FLAG RAISED UNTIL THE OUTER READ ENDS.
+ * Reads zone heat and power through the game's own helpers, a zone's device heat flag from the
+ * loaded config, and the pointers of the current world and zone table. While a helper runs, a
+ * per-thread flag is raised and then put back to its earlier value. A read nested inside another
+ * therefore leaves the flag raised until the outer read ends.
  */
 using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes;
@@ -12,14 +12,14 @@ using GameRules.Core;
 
 namespace GameRules.Adapters;
 
-// ASKING THE GAME ITS OWN ANSWER, INSTEAD OF REBUILDING ONE.
+// Asking the game its own answer, instead of rebuilding one.
 internal sealed partial class GameClimate : IGameClimate
 {
-    // SET WHILE ONE OF THE CALLS BELOW IS READING THE GAME.
+    // Set while one of the calls below is reading the game.
     [ThreadStatic] private static bool _isReadingGame;
     public static bool IsReadingGame => _isReadingGame;
 
-    // THE GAME'S SUM OF THE ZONE'S DEVICE HEAT.
+    // The game's sum of the zone's device heat.
     public int DeviceHeatIn(int zone)
     {
         var was = StartReading();
@@ -29,23 +29,23 @@ internal sealed partial class GameClimate : IGameClimate
         }
         finally
         {
-            // RESTORED IN finally, SO A HELPER THAT THROWS STILL PUTS THE FLAG BACK.
+            // Restored in finally, so a helper that throws still puts the flag back.
             _isReadingGame = was;
         }
     }
 
-    // WHETHER A ZONE TAKES DEVICE HEAT: THE CONFIG'S FLAG, NULL WHEN THE ZONE IS UNKNOWN.
+    // Whether a zone takes device heat: the config's flag, null when the zone is unknown.
     public bool? TakesDeviceHeat(int zone)
     {
         var zones = GameSingleton.Existing<ConfigManager>()?._Config_EnvArea_Dict;
-        // ALSO NULL WHEN THE CONFIG MANAGER IS NOT CREATED OR THE ZONE'S RECORD IS NULL. THIS READ
-        // DOES NOT RAISE THE FLAG.
+        // Also null when the config manager is not created or the zone's record is null. This read
+        // does not raise the flag.
         return zones is not null && zones.TryGetValue(zone, out var record) && record is not null
             ? record._DeviceHeat_k__BackingField
             : null;
     }
 
-    // WHETHER THE AREA HAS ELECTRIC POWER, AS THE GAME SAYS.
+    // Whether the area has electric power, as the game says.
     public bool IsAcPoweredIn(int zone)
     {
         var was = StartReading();
@@ -59,20 +59,20 @@ internal sealed partial class GameClimate : IGameClimate
         }
     }
 
-    // THE WORLD AND THE ZONE TABLE IN USE RIGHT NOW
+    // The world and the zone table in use right now
     public LoadedGame CurrentGame()
-        => new LoadedGame((nint)GameSingleton.Pointer<BattleLogicWorld>(),
-            (nint)ZoneTable.Pointer(GameSingleton.Pointer<ConfigManager>()));
+        => new LoadedGame(GameSingleton.Pointer<BattleLogicWorld>(),
+            ZoneTable.Pointer(GameSingleton.Pointer<ConfigManager>()));
 
-    // THE CONFIG'S ZONE DICTIONARY
+    // The config's zone dictionary
     private static partial class ZoneTable
     {
         /// <summary>
-        /// READ ONCE FOR THE TYPE. IT IS ZERO WHEN THE FIELD IS NOT FOUND OR THE LOOKUP THROWS.
+        /// Read once for the type. It is zero when the field is not found or the lookup throws.
         /// </summary>
         private static readonly int Offset = ReadOffset();
 
-        // THE DICTIONARY'S POINTER, READ AT Offset FROM THE CONFIG MANAGER'S. ZERO WITHOUT EITHER.
+        // The dictionary's pointer, read at Offset from the config manager's. Zero without either.
         public static unsafe nint Pointer(nint config)
             => config == 0 || Offset == 0 ? 0 : *(nint*)(config + Offset);
 
@@ -81,9 +81,9 @@ internal sealed partial class GameClimate : IGameClimate
             try
             {
                 var field = IL2CPP.GetIl2CppField(Il2CppClassPointerStore<ConfigManager>.NativeClassPtr, "_Config_EnvArea_Dict");
-                return field == System.IntPtr.Zero ? 0 : (int)IL2CPP.il2cpp_field_get_offset(field);
+                return field == IntPtr.Zero ? 0 : (int)IL2CPP.il2cpp_field_get_offset(field);
             }
-            catch (System.Exception)
+            catch (Exception)
             {
                 return 0;
             }
@@ -92,8 +92,8 @@ internal sealed partial class GameClimate : IGameClimate
 
     private static bool StartReading()
     {
-        // E.G. AN OUTER READ SEES FALSE, AN INNER READ SEES TRUE AND RESTORES TRUE, AND THE OUTER
-        // READ THEN RESTORES FALSE.
+        // E.g. an outer read sees false, an inner read sees true and restores true, and the outer
+        // read then restores false.
         var was = _isReadingGame;
         _isReadingGame = true;
         return was;

@@ -1,7 +1,7 @@
 /*
- * READS THE GAME'S SINGLETONS ONLY WHEN THEY ALREADY EXIST, EITHER AS A MANAGED OBJECT OR AS THE
- * RAW POINTER IN THE IL2CPP STATIC SLOT. THE SLOT'S FIELD HANDLE IS LOOKED UP ONCE PER SINGLETON
- * TYPE.
+ * Reads the game's singletons only when they already exist, either as a managed object or as the
+ * raw pointer in the IL2CPP static slot. The slot's field handle is looked up once per singleton
+ * type.
  */
 using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes;
@@ -9,36 +9,36 @@ using GameCore.HotUpdate;
 
 namespace GameRules.Adapters;
 
-// READING A SINGLETON WITHOUT CONSTRUCTING IT.
+// Reading a singleton without constructing it.
 //
-// THE GAME'S `Instance` GETTER LAZILY CONSTRUCTS THE OBJECT, SO IT IS ONLY READ ONCE IT IS CREATED.
+// The game's `Instance` getter lazily constructs the object, so it is only read once it is created.
 internal static partial class GameSingleton
 {
     public static T Existing<T>() where T : BaseSingleton<T>, new()
         => IsCreated<T>() ? BaseSingleton<T>.Instance : null;
 
-    // TRUE ONCE THE GAME CREATED THE SINGLETON: ITS SLOT, READ AS Pointer READS IT, IS NOT ZERO.
+    // True once the game created the singleton: its slot, read as Pointer reads it, is not zero.
     public static bool IsCreated<T>() where T : BaseSingleton<T>, new()
-        => Pointer<T>() != System.IntPtr.Zero;
+        => Pointer<T>() != IntPtr.Zero;
 
-    // READ THE UNDERLYING IL2CPP STATIC SLOT, WITHOUT CALLING THE GAME'S LAZY INSTANCE GETTER.
+    // Reads the underlying IL2CPP static slot, without calling the game's lazy Instance getter.
     public static unsafe nint Pointer<T>() where T : BaseSingleton<T>, new()
     {
         var field = InstanceField<T>.Field;
-        // WITHOUT THE FIELD HANDLE, IT FALLS BACK TO THE MANAGED CHECK AND GIVES ZERO WHEN NO
-        // INSTANCE HAS BEEN CREATED.
-        if (field == System.IntPtr.Zero)
+        // Without the field handle, it falls back to the managed check and gives zero when no
+        // instance has been created.
+        if (field == IntPtr.Zero)
         {
-            return BaseSingleton<T>.IsInstanceCreated ? BaseSingleton<T>.Instance.Pointer : System.IntPtr.Zero;
+            return BaseSingleton<T>.IsInstanceCreated ? BaseSingleton<T>.Instance.Pointer : IntPtr.Zero;
         }
 
-        System.IntPtr result;
-        // COPIES THE SLOT'S VALUE INTO result, AND AN EMPTY SLOT GIVES ZERO.
+        IntPtr result;
+        // Copies the slot's value into result, and an empty slot gives zero.
         IL2CPP.il2cpp_field_static_get_value(field, &result);
         return result;
     }
 
-    // THE GAME'S OWN STATIC SLOT, REACHED BY ITS RUNTIME FIELD NAME.
+    // The game's own static slot, reached by its runtime field name.
     private static class InstanceField<T> where T : BaseSingleton<T>, new()
     {
         public static readonly nint Field = ReadField();
@@ -47,13 +47,13 @@ internal static partial class GameSingleton
         {
             try
             {
-                // THE SLOT BELONGS TO BaseSingleton<T>, SO EACH CLOSED GENERIC TYPE HAS ITS OWN. A
-                // FAILED LOOKUP GIVES ZERO.
+                // The slot belongs to BaseSingleton<T>, so each closed generic type has its own. A
+                // failed lookup gives zero.
                 return IL2CPP.GetIl2CppField(Il2CppClassPointerStore<BaseSingleton<T>>.NativeClassPtr, "_Instance");
             }
-            catch (System.Exception)
+            catch (Exception)
             {
-                return System.IntPtr.Zero;
+                return IntPtr.Zero;
             }
         }
     }

@@ -131,7 +131,7 @@ internal static class FoodAndHealthRules
         return "the Outbreak crisis comes and worsens as in the game";
     }
 
-    // THE SETTINGS FILE.
+    // The settings file.
     private sealed class Entries
     {
         /// <summary>

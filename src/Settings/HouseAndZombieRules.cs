@@ -78,7 +78,7 @@ internal static class HouseAndZombieRules
                $"up to {settings.StrayZombieMaxPerDay} visit(s) a day and {settings.StrayZombieMaxAlive} at once";
     }
 
-    // THE SETTINGS FILE.
+    // The settings file.
     private sealed class Entries
     {
         private readonly ConfigEntry<bool> _noStormLeaks;
