@@ -19,7 +19,7 @@ using System.Linq;
 
 namespace GameRules;
 
-[BepInPlugin(Guid, "Game Rules", Version), BepInDependency("com.dev.survivallog.exiledtoolkit", BepInDependency.DependencyFlags.SoftDependency)]
+[BepInPlugin(Guid, "Game Rules", Version), BepInDependency(OptionalLive.ToolkitGuid, BepInDependency.DependencyFlags.SoftDependency)]
 public sealed class Plugin : BasePlugin
 {
     /// <summary>
@@ -34,8 +34,7 @@ public sealed class Plugin : BasePlugin
     {
         if (!OptionalLive.IsToolkitInstalled)
             //Without the Toolkit nothing reads the options again, so no change to them can reach a game already started
-            Log.LogInfo("Exiled's Toolkit is not installed, so settings are read once at start. "
-                       + "Install Toolkit 0.4.0 or newer to change settings in game without a restart.");
+            Log.LogInfo(OptionalLive.MissingNote);
 
         var log = new RulesLog(Log, Path.Combine(Paths.BepInExRootPath, "game-rules.log"));
         log.TrimIfLarge();
@@ -137,12 +136,12 @@ public sealed class Plugin : BasePlugin
 
         // Each id passed to Chance needs a matching entry in WeatherSettings.Game.Chances, because
         // Chance looks up its default there.
-        return new(active, seed, new WeatherChance[] { Chance(1, "ClearChance", "Clear", "晴天", game),
-                                  Chance(2, "CloudyChance", "Cloudy", "阴天", game),
-                                  Chance(3, "RainChance", "Rainy", "雨天", game),
-                                  Chance(10, "HeavyRainChance", "Heavy Rain", "暴雨", game),
-                                  Chance(11, "ContinuousRainChance", "Continuous Rain", "持续阴雨", game),
-                                  Chance(12, "SmogChance", "Heavy Smog", "大雾霾天", game) });
+        return new(active, seed, new WeatherChance[] { Chance(WeatherSettings.Clear, "ClearChance", "Clear", "晴天", game),
+                                  Chance(WeatherSettings.Cloudy, "CloudyChance", "Cloudy", "阴天", game),
+                                  Chance(WeatherSettings.Rain, "RainChance", "Rainy", "雨天", game),
+                                  Chance(WeatherSettings.HeavyRain, "HeavyRainChance", "Heavy Rain", "暴雨", game),
+                                  Chance(WeatherSettings.ContinuousRain, "ContinuousRainChance", "Continuous Rain", "持续阴雨", game),
+                                  Chance(WeatherSettings.Smog, "SmogChance", "Heavy Smog", "大雾霾天", game) });
     }
 
     private WeatherChance Chance(int weather, string key, string english, string chinese, WeatherSettings game)

@@ -144,18 +144,18 @@ internal sealed class GlobalTable
 
     private sealed record Slot(string TableKey, bool IsInt, Func<int> GetInt, Action<int> SetInt, Func<float> GetFloat, Action<float> SetFloat)
     {
-        public static Slot? For(PropertyInfo field, string tableKey)
+        public static Slot? For(PropertyInfo property, string tableKey)
         {
-            var get = field.GetGetMethod(true);
-            var set = field.GetSetMethod(true);
+            var get = property.GetGetMethod(true);
+            var set = property.GetSetMethod(true);
             if (get is null || !get.IsStatic || set is null || !set.IsStatic)
             {
                 return null;
             }
 
-            return field.PropertyType == typeof(int)
+            return property.PropertyType == typeof(int)
                 ? new Slot(tableKey, true, (Func<int>)Delegate.CreateDelegate(typeof(Func<int>), get), (Action<int>)Delegate.CreateDelegate(typeof(Action<int>), set), null, null)
-                : field.PropertyType == typeof(float)
+                : property.PropertyType == typeof(float)
                     ? new Slot(tableKey, false, null, null, (Func<float>)Delegate.CreateDelegate(typeof(Func<float>), get), (Action<float>)Delegate.CreateDelegate(typeof(Action<float>), set))
                     : null;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using GameCore.HotUpdate.Battle.Logic;
 using GameRules.Core;
 using HarmonyLib;
 
@@ -40,34 +41,34 @@ internal static class HouseZombiePatches
         if (_events.BlocksAny && !_isEventHooked) // hooked once; later blocks take effect in place
         {
             _isEventHooked = true;
-            Hook(harmony, typeof(GameCore.HotUpdate.Battle.Logic.DynamicEventManager), nameof(GameCore.HotUpdate.Battle.Logic.DynamicEventManager.CreateDynamicEventArgs),
-                new[] { typeof(GameCore.HotUpdate.Battle.Logic.DynamicEventConfig), typeof(bool), typeof(bool), typeof(bool) }, prefix: nameof(SkipHouseEvent));
+            Hook(harmony, typeof(DynamicEventManager), nameof(DynamicEventManager.CreateDynamicEventArgs),
+                new[] { typeof(DynamicEventConfig), typeof(bool), typeof(bool), typeof(bool) }, prefix: nameof(SkipHouseEvent));
         }
 
         if (settings.ColdWaveStrength != 1f && !_isColdHooked)
         {
             _isColdHooked = true;
-            Hook(harmony, typeof(GameCore.HotUpdate.Battle.Logic.WeatherManager), nameof(GameCore.HotUpdate.Battle.Logic.WeatherManager.GetColdValue), Type.EmptyTypes,
+            Hook(harmony, typeof(WeatherManager), nameof(WeatherManager.GetColdValue), Type.EmptyTypes,
                 postfix: nameof(ScaleCold));
         }
 
         if (settings.ColdResistBonus > 0 && !_isResistHooked)
         {
             _isResistHooked = true;
-            Hook(harmony, typeof(GameCore.HotUpdate.Battle.Logic.BuffComponent), nameof(GameCore.HotUpdate.Battle.Logic.BuffComponent.GetTalentEffectRatio), new[] { typeof(string) }, postfix: nameof(AddColdResist));
+            Hook(harmony, typeof(BuffComponent), nameof(BuffComponent.GetTalentEffectRatio), new[] { typeof(string) }, postfix: nameof(AddColdResist));
         }
 
         if (settings.StrayZombieLeaderChance != 1f && !_isLeaderHooked)
         {
             _isLeaderHooked = true;
-            Hook(harmony, typeof(GameCore.HotUpdate.Battle.Logic.StrayZombieSettings), nameof(GameCore.HotUpdate.Battle.Logic.StrayZombieSettings.GetString), new[] { typeof(string) },
+            Hook(harmony, typeof(StrayZombieSettings), nameof(StrayZombieSettings.GetString), new[] { typeof(string) },
                 postfix: nameof(ScaleLeaderChance));
         }
 
         if (settings.RerollsStrayLoot && !_isLootHooked)
         {
             _isLootHooked = true;
-            _spawnKillLoot = Hook(harmony, typeof(GameCore.HotUpdate.Battle.Logic.StrayZombieManager), nameof(GameCore.HotUpdate.Battle.Logic.StrayZombieManager.SpawnKillLoot), Type.EmptyTypes,
+            _spawnKillLoot = Hook(harmony, typeof(StrayZombieManager), nameof(StrayZombieManager.SpawnKillLoot), Type.EmptyTypes,
                 prefix: nameof(RollStrayLoot));
         }
     }
@@ -92,7 +93,7 @@ internal static class HouseZombiePatches
 
     // A blocked house event is declined when created: the creation hands back null and the
     // game's method does not run. Each blocked event is logged once.
-    private static bool SkipHouseEvent(GameCore.HotUpdate.Battle.Logic.DynamicEventConfig config, ref GameCore.HotUpdate.Battle.Logic.DynamicEventArgs __result)
+    private static bool SkipHouseEvent(DynamicEventConfig config, ref DynamicEventArgs __result)
     {
         try
         {
@@ -175,7 +176,7 @@ internal static class HouseZombiePatches
 
     // The number of loot rolls for a kill: none skips the game's drop, each roll past the first
     // calls the manager's own drop method again. A failure keeps the game's single drop.
-    private static bool RollStrayLoot(GameCore.HotUpdate.Battle.Logic.StrayZombieManager __instance)
+    private static bool RollStrayLoot(StrayZombieManager __instance)
     {
         if (_isSpawningExtraLoot)
         {
@@ -202,7 +203,7 @@ internal static class HouseZombiePatches
         return true;
     }
 
-    private static void SpawnExtraLoot(GameCore.HotUpdate.Battle.Logic.StrayZombieManager manager, int extraRolls)
+    private static void SpawnExtraLoot(StrayZombieManager manager, int extraRolls)
     {
         if (extraRolls <= 0 || _spawnKillLoot is null)
         {

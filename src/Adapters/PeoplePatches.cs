@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using GameCore.HotUpdate.Battle.Logic;
 using GameRules.Core;
 using HarmonyLib;
 
@@ -32,14 +33,14 @@ internal static class PeoplePatches
         if (settings.NeverDie && !_isDeathHooked)
         {
             _isDeathHooked = true;
-            HookDeaths(harmony, typeof(GameCore.HotUpdate.Battle.Logic.NeighborRescueManager), nameof(NeighbourCheck), nameof(NeighbourChecked), nameof(NeighbourDies));
-            HookDeaths(harmony, typeof(GameCore.HotUpdate.Battle.Logic.GirlCompanionManager), nameof(CompanionCheck), nameof(CompanionChecked), nameof(CompanionDies));
+            HookDeaths(harmony, typeof(NeighborRescueManager), nameof(NeighbourCheck), nameof(NeighbourChecked), nameof(NeighbourDies));
+            HookDeaths(harmony, typeof(GirlCompanionManager), nameof(CompanionCheck), nameof(CompanionChecked), nameof(CompanionDies));
         }
 
         if (settings.MishapChance != 1f && !_isMishapHooked)
         {
             _isMishapHooked = true;
-            Hook(harmony, typeof(GameCore.HotUpdate.Battle.Logic.StrangerSupportManager), nameof(GameCore.HotUpdate.Battle.Logic.StrangerSupportManager.StepMishap), nameof(ScaleMishapChance));
+            Hook(harmony, typeof(StrangerSupportManager), nameof(StrangerSupportManager.StepMishap), nameof(ScaleMishapChance));
         }
     }
 

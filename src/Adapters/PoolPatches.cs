@@ -11,7 +11,8 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using BepInEx.Logging;
+using System.Threading.Tasks;
+using GameCore.HotUpdate;
 using GameCore.HotUpdate.Battle.Logic;
 using GameRules.Core;
 using HarmonyLib;
@@ -26,7 +27,7 @@ namespace GameRules.Adapters
         /// Starting value with every pool setting off, so a patch that fires before Use still has a
         /// climate to consult rather than null.
         /// </summary>
-        private static PooledClimate _climate = new(new HeatPool(new PoolSettings(false, false, false)), new GameClimate());
+        private static PooledClimate _climate = new(new HeatPool(PoolSettings.Default), new GameClimate());
         private static Action<string> _log = _ => { };
         /// <summary>
         /// Writer for file-only records: first-change messages go here, while failures go to _log.
@@ -38,7 +39,7 @@ namespace GameRules.Adapters
         private static bool _hasLoggedHeat;
         private static bool _hasLoggedWarmth;
         private static bool _hasLoggedAc;
-        private static readonly HashSet<string> _loggedOnce = [];
+        private static readonly HashSet<string> LoggedOnce = [];
 
         // Hooks EnvAreaHelper once per process and reads the switches through the climate, so turning a
         // pool off at the next load needs no unhooking: with nothing pooled the patches return immediately
@@ -79,7 +80,7 @@ namespace GameRules.Adapters
                 MethodInfo method = AccessTools.Method(typeof(EnvAreaHelper), target, [typeof(int)])
                     ?? throw new MissingMethodException($"{nameof(EnvAreaHelper)}.{target}(int)");
                 harmony.Patch(method, postfix: new HarmonyMethod(typeof(PoolPatches), postfix));
-                _log($"{what}");
+                _log(what);
             }
             catch (Exception ex)
             {
@@ -91,7 +92,7 @@ namespace GameRules.Adapters
         // keeps that cost off the game's first temperature read
         private static void WarmUpInBackground(Action<string> fileLog)
         {
-            System.Threading.Tasks.Task.Run(() =>
+            Task.Run(() =>
             {
                 try
                 {
@@ -111,7 +112,7 @@ namespace GameRules.Adapters
 
         // True tells OnceReady the game world is up, so the zone reads can be warmed
         private static bool IsWorldReady() =>
-            GameSingleton.IsCreated<BattleLogicWorld>() && GameSingleton.IsCreated<GameCore.HotUpdate.ConfigManager>();
+            GameSingleton.IsCreated<BattleLogicWorld>() && GameSingleton.IsCreated<ConfigManager>();
 
         // Reads each pooled zone once through the game; a failure goes to the file only
         private static void WarmGameReads()
@@ -233,7 +234,7 @@ namespace GameRules.Adapters
             {
                 // This is the same test as IsWorldReady: until the world and the config both
                 // exist, the patches leave the game's answers alone.
-                return GameSingleton.IsCreated<BattleLogicWorld>() && GameSingleton.IsCreated<GameCore.HotUpdate.ConfigManager>();
+                return IsWorldReady();
             }
             catch (Exception ex)
             {
@@ -245,9 +246,9 @@ namespace GameRules.Adapters
         private static void LogOnce(string key, string message, Action<string> write)
         {
             // Only the key set is locked; write runs outside the lock.
-            lock (_loggedOnce)
+            lock (LoggedOnce)
             {
-                if (!_loggedOnce.Add(key))
+                if (!LoggedOnce.Add(key))
                 {
                     return;
                 }

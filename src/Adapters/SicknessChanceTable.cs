@@ -19,8 +19,8 @@ namespace GameRules.Adapters
         private const float CheckSeconds = 2f;
         private static readonly Dictionary<int, string> Names = new()
         {
-            [200010011] = "Wind Chill",
-            [200010012] = "High Temperature",
+            [FoodHealthSettings.WindChillEffect] = "Wind Chill",
+            [FoodHealthSettings.FeverEffect] = "High Temperature",
         };
         private readonly TableKeeper _keeper = new();
         private readonly Action<string> _log;

@@ -7,6 +7,7 @@
  */
 using System.Collections.Generic;
 using System.Linq;
+using GameCore.HotUpdate;
 using GameCore.HotUpdate.Battle.Logic;
 using GameRules.Core;
 
@@ -19,7 +20,7 @@ internal sealed class WeatherTable
     private const float CheckSeconds = 2f;
 
     private readonly WeatherSettings _settings;
-    private readonly System.Action<string> _log;
+    private readonly Action<string> _log;
 
     /// <summary>
     /// Zero at start, so the first Tick checks at once; a check at now=3 sets it to 5.
@@ -27,7 +28,7 @@ internal sealed class WeatherTable
     private float _nextCheckAt;
     private nint _rewrittenFirstRow;
 
-    public WeatherTable(WeatherSettings settings, System.Action<string> log)
+    public WeatherTable(WeatherSettings settings, Action<string> log)
     {
         _settings = settings;
         _log = log;
@@ -43,7 +44,7 @@ internal sealed class WeatherTable
 
         _nextCheckAt = now + CheckSeconds;
 
-        var config = GameSingleton.Existing<GameCore.HotUpdate.ConfigManager>();
+        var config = GameSingleton.Existing<ConfigManager>();
         var rows = config?._Config_DailyWeather_Dict;
         // Nothing is recorded for a missing or empty table, so it is retried at the next check.
         if (config is null || rows is null || rows.Count == 0)
@@ -52,27 +53,27 @@ internal sealed class WeatherTable
         }
 
         // The first hour of day 1; a new row there means the table was loaded again.
-        var tomorrow = config.Get_Config_DailyWeather_ByDayHour(1, 0);
-        if (tomorrow is null)
+        var firstRow = config.Get_Config_DailyWeather_ByDayHour(1, 0);
+        if (firstRow is null)
         {
             return;
         }
 
         // Compares native addresses, so a fresh wrapper around the same row still counts as
         // already rewritten.
-        if (tomorrow.Pointer == _rewrittenFirstRow)
+        if (firstRow.Pointer == _rewrittenFirstRow)
         {
             return;
         }
 
         // Stored before Rewrite runs, so a table whose anchor days cannot be read is logged once,
         // not every two seconds.
-        _rewrittenFirstRow = tomorrow.Pointer;
+        _rewrittenFirstRow = firstRow.Pointer;
 
         Rewrite(config, rows);
     }
 
-    private void Rewrite(GameCore.HotUpdate.ConfigManager config, Il2CppSystem.Collections.Generic.Dictionary<int, GameCore.HotUpdate.Config_DailyWeather> rows)
+    private void Rewrite(ConfigManager config, Il2CppSystem.Collections.Generic.Dictionary<int, Config_DailyWeather> rows)
     {
         var anchorDays = DifficultyTools.WeatherAnchorDays;
         if (anchorDays is null)
@@ -81,7 +82,7 @@ internal sealed class WeatherTable
             return;
         }
 
-        var schedule = new Dictionary<(int Day, int Hour), GameCore.HotUpdate.Config_DailyWeather>();
+        var schedule = new Dictionary<(int Day, int Hour), Config_DailyWeather>();
         foreach (var row in rows.Values)
         {
             if (row is not null)
@@ -122,7 +123,7 @@ internal sealed class WeatherTable
         _log($"weather rolled with seed {_settings.Seed}: {rewritten.Count} of {schedule.Count} hours changed; cold waves and fixed-weather days kept. Hours per weather id now {byWeather}");
     }
 
-    private static bool IsColdWave(GameCore.HotUpdate.ConfigManager config, int weatherId)
+    private static bool IsColdWave(ConfigManager config, int weatherId)
     {
         var weather = config.Get_Config_Weather(weatherId);
         // An unknown weather id counts as not cold.

@@ -7,19 +7,14 @@ namespace GameRules.Core;
 
 public sealed class HeatPool
 {
-  private const int IndoorZone = 1;
-  private const int SunroomZone = 2;
-  private const int TerraceZone = 3;
-  private const int BasementZone = 5;
-
   private readonly int[] _members;
 
   public HeatPool(PoolSettings settings)
   {
-    List<int> members = new() { IndoorZone };
-    if (settings.IndoorAndSunroom) members.Add(SunroomZone);
-    if (settings.Terrace) members.Add(TerraceZone);
-    if (settings.Basement) members.Add(BasementZone);
+    List<int> members = new() { Zones.Indoor };
+    if (settings.IndoorAndSunroom) members.Add(Zones.Sunroom);
+    if (settings.Terrace) members.Add(Zones.Terrace);
+    if (settings.Basement) members.Add(Zones.Basement);
 
     // One member is this room and nothing else: the same room the game answers for, so there's no pool.
     _members = members.Count > 1 ? members.ToArray() : Array.Empty<int>();

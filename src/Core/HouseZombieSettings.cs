@@ -34,8 +34,8 @@ public sealed record HouseZombieSettings(
     /// </summary>
     public static HouseZombieSettings Game { get; } = new(
         NoStormLeaks: false, ColdWaveStrength: 1f, ColdResistBonus: 0,
-        NoStrayZombies: false, StrayZombieStartDay: 7, StrayZombieCooldownHours: 4,
-        StrayZombieMaxPerDay: 3, StrayZombieMaxAlive: 3, StrayZombieLeaderChance: 1f,
+        NoStrayZombies: false, StrayZombieStartDay: GameStrayZombieStartDay, StrayZombieCooldownHours: GameStrayZombieCooldownHours,
+        StrayZombieMaxPerDay: GameStrayZombieMaxPerDay, StrayZombieMaxAlive: GameStrayZombieMaxAlive, StrayZombieLeaderChance: 1f,
         StrayZombieLoot: 1f, NoAdaptiveWaves: false, WaveLoot: 1f);
 
     /// <summary>

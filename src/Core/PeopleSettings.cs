@@ -5,8 +5,6 @@
  * an empty sequence. Integer settings become absolute SetTo writes for both people, and float
  * settings become ScaleBy factors on each listed key.
  */
-using System.Runtime.CompilerServices;
-
 namespace GameRules.Core;
 
 /// <summary>The people-world rules the single-player keeps. The game's are
@@ -90,23 +88,23 @@ public sealed record PeopleSettings(
 
         // The three trust keys share one factor, so TrustLoss 0.5 halves each of them, and 1
         // leaves them untouched.
-        foreach (var table in Scale(TrustLoss, "Trust_HungerLoss", "Trust_IgnoreLoss", "Trust_DailyLossCap")) yield return table;
+        foreach (var change in Scale(TrustLoss, "Trust_HungerLoss", "Trust_IgnoreLoss", "Trust_DailyLossCap")) yield return change;
         // Each listed mishap gets its weight set to zero, with the key built from the value's
         // string form. An empty collection, as in Game, writes nothing.
         foreach (var mishap in MishapsOff) yield return new SetTo("Stranger_MishapW_" + mishap, 0f);
-        foreach (var table in Scale(CommissionChance, "Commission_DailyChance")) yield return table;
-        foreach (var table in Scale(AidPlatformChance, "AidPlatform_DailyChance")) yield return table;
+        foreach (var change in Scale(CommissionChance, "Commission_DailyChance")) yield return change;
+        foreach (var change in Scale(AidPlatformChance, "AidPlatform_DailyChance")) yield return change;
 
         // Thought CDs are seconds between thoughts; shortening them is raising frequency.
-        foreach (var table in Scale(1f / ThoughtFrequency, "ThinkCD", "ThinkIdleTime", "GuideRandomTalk")) yield return table;
+        foreach (var change in Scale(1f / ThoughtFrequency, "ThinkCD", "ThinkIdleTime", "GuideRandomTalk")) yield return change;
 
         // Both morale rewards move together under the one MoraleGains factor.
-        foreach (var table in Scale(MoraleGains, "Music_TrackFinish_Morale", "Plant_Harvest_Perfect_Morale")) yield return table;
-        foreach (var table in Scale(VaseMoraleCap, "Vase_MoraleCap")) yield return table;
-        foreach (var table in Scale(PickupReach, "PickupRange")) yield return table;
+        foreach (var change in Scale(MoraleGains, "Music_TrackFinish_Morale", "Plant_Harvest_Perfect_Morale")) yield return change;
+        foreach (var change in Scale(VaseMoraleCap, "Vase_MoraleCap")) yield return change;
+        foreach (var change in Scale(PickupReach, "PickupRange")) yield return change;
         // The neighbor timing, gift, dislike and struggle settings come last, after the shared
         // scales.
-        foreach (var table in NeighborChanges()) yield return table;
+        foreach (var change in NeighborChanges()) yield return change;
         // Only true writes anything, setting each of the four tiers' reduction parameter to 1.
         // False leaves the game's values in place.
         if (FullCraftingXp)
@@ -118,20 +116,20 @@ public sealed record PeopleSettings(
     {
         // Both people's tier-drop hours take the same factor, so DeclineTime 2 doubles the wait
         // for each.
-        foreach (var table in Scale(DeclineTime, "Neighbor_TierDropHours", "Companion_TierDropHours")) yield return table;
+        foreach (var change in Scale(DeclineTime, "Neighbor_TierDropHours", "Companion_TierDropHours")) yield return change;
 
         // How long a packed basket keeps them away.
-        foreach (var table in Scale(BasketReturnTime,
+        foreach (var change in Scale(BasketReturnTime,
             "Neighbor_ReturnDelayHourMin", "Neighbor_ReturnDelayHourMax",
             "Neighbor_WeakReturnDelayHour", "Neighbor_DyingReturnDelayHour",
             "Companion_WeakReturnDelayHour", "Companion_DyingReturnDelayHour"))
-            yield return table;
+            yield return change;
 
         // Only the neighbor's crisis probability is scaled, and no companion key is touched.
-        foreach (var table in Scale(CrisisChance, "Neighbor_CrisisProb")) yield return table;
+        foreach (var change in Scale(CrisisChance, "Neighbor_CrisisProb")) yield return change;
 
         // The value set is what it takes to fill one basket; reaching it buys one gift. Less is faster.
-        foreach (var table in Scale(1f / ReturnGifts, "Neighbor_GiftValuePerReturn")) yield return table;
+        foreach (var change in Scale(1f / ReturnGifts, "Neighbor_GiftValuePerReturn")) yield return change;
 
         // The dislike and struggle settings are whole values, so they are written with SetTo
         // rather than scaled.

@@ -31,8 +31,8 @@ public static class PoolWarmUp
     private sealed class SteadyHouse : IGameClimate
     {
         public int DeviceHeatIn(int zone) => zone;
-        public bool? TakesDeviceHeat(int zone) => zone != 3;
-        public bool IsAcPoweredIn(int zone) => zone == 2;
+        public bool? TakesDeviceHeat(int zone) => zone != Zones.Terrace;
+        public bool IsAcPoweredIn(int zone) => zone == Zones.Sunroom;
         public LoadedGame CurrentGame() => default;
     }
 }

@@ -2,7 +2,6 @@
 // methods the rules hook. Each hooked method does one plain thing the host can see: it reads state
 // the host set, returns what it was given, or records its call.
 using System.Runtime.CompilerServices;
-using GameCore.HotUpdate;
 using System.Linq;
 using Il2CppInterop.Runtime.InteropTypes;
 using Il2CppSystem.Collections.Generic;
