@@ -1,6 +1,6 @@
 namespace GameRules.Core;
 
 /// <summary>
-/// A continue that just came up, identified by the pair of numbers every backup file carries.
+/// The game in play, identified by the pointers of its world and of its zone table.
 /// </summary>
 public readonly record struct LoadedGame(long World, long Config);
