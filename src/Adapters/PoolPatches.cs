@@ -232,8 +232,8 @@ namespace GameRules.Adapters
             }
             try
             {
-                // This is the same test as IsWorldReady: until the world and the config both
-                // exist, the patches leave the game's answers alone.
+                // Until the world and the config both exist, the patches leave the game's answers
+                // alone.
                 return IsWorldReady();
             }
             catch (Exception ex)
